@@ -12,6 +12,7 @@ using AutoFixture.AutoMoq;
 using FluentAssertions;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.Extensions.Configuration;
 using Moq;
 using Newtonsoft.Json.Linq;
@@ -34,6 +35,7 @@ namespace AuthenticationManager.Api.Tests.Controllers
             // AutoMoq lets the fixture fill any interface constructor argument of a controller
             // with a mock.
             _fixture.Customize(new AutoMoqCustomization());
+            _fixture.Customize<BindingInfo>(c => c.OmitAutoProperties());
             // Freezing before Create makes the controller receive this same mock instance, so
             // setups made here and in each test reach it.
             _userService = _fixture.Freeze<Mock<IUserService>>();

@@ -5,6 +5,7 @@ using AuthenticationManager.Api.Model;
 using AutoFixture;
 using AutoFixture.AutoMoq;
 using FluentAssertions;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.Extensions.Configuration;
 using Moq;
 using NUnit.Framework;
@@ -28,6 +29,7 @@ namespace AuthenticationManager.Api.Tests.Controllers
             // A fresh fixture per test keeps mock setups isolated between tests.
             _fixture = new Fixture();
             _fixture.Customize(new AutoMoqCustomization());
+            _fixture.Customize<BindingInfo>(c => c.OmitAutoProperties());
             // Frozen before the controller is created so UserController receives this same
             // IUserService mock.
             _userService = _fixture.Freeze<Mock<IUserService>>();

@@ -9,7 +9,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
 using Rensavio.Logging.WebApi.Standard;
-using Swashbuckle.AspNetCore.Examples;
+using Swashbuckle.AspNetCore.Filters;
 using System.Linq;
 using AutoMapper;
 using System.ComponentModel.DataAnnotations;
@@ -45,7 +45,7 @@ namespace AuthenticationManager.Api.Controllers
         /// <response code="403">Authenticate failed. Invalid username or password or inactive user </response>
         [AllowAnonymous]
         [HttpPost]
-        [Swashbuckle.AspNetCore.Examples.SwaggerRequestExample(typeof(LoginRequest), typeof(LoginDtoExample))]
+        [Swashbuckle.AspNetCore.Filters.SwaggerRequestExample(typeof(LoginRequest), typeof(LoginDtoExample))]
         [TraceApi]
         public async Task<IActionResult> Authenticate([FromBody, Required]LoginRequest loginRequest)
         {

@@ -8,7 +8,7 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Rensavio.Logging.WebApi.Standard;
 using System.ComponentModel.DataAnnotations;
-using Swashbuckle.AspNetCore.Examples;
+using Swashbuckle.AspNetCore.Filters;
 using AuthenticationManager.Api.Model.Examples;
 using AutoMapper;
 using Authentication.BusinessObjects;

@@ -7,7 +7,8 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.ApiExplorer;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.PlatformAbstractions;
-using Swashbuckle.AspNetCore.Examples;
+using Microsoft.OpenApi.Models;
+using Swashbuckle.AspNetCore.Filters;
 using Swashbuckle.AspNetCore.Swagger;
 using Swashbuckle.AspNetCore.SwaggerGen;
 using Swashbuckle.AspNetCore.SwaggerUI;
@@ -30,8 +31,7 @@ namespace AuthenticationManager.Api.Extensions
                     c.SwaggerDoc(description.GroupName, CreateInfoForApiVersion(description));
                 }
                 c.IncludeXmlComments(SwaggerExtensions.XmlCommentsFilePath); 
-                c.OperationFilter<ExamplesOperationFilter>();
-                c.OperationFilter<DescriptionOperationFilter>(); 
+                c.ExampleFilters();
                 c.OperationFilter<AddResponseHeadersFilter>();
             });
         }
@@ -46,9 +46,9 @@ namespace AuthenticationManager.Api.Extensions
             }
         }
 
-        private static Info CreateInfoForApiVersion(ApiVersionDescription description)
+        private static OpenApiInfo CreateInfoForApiVersion(ApiVersionDescription description)
         {
-            var info = new Info()
+            var info = new OpenApiInfo()
             {
                 Title = $"AuthenticationManager.Api {description.ApiVersion}",
                 Version = description.ApiVersion.ToString(),
