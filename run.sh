@@ -2,6 +2,7 @@
 # Brings up what the API needs (MariaDB with the Security schema, the mail stand-in), builds, then
 # `./run.sh test` runs every test and `./run.sh start` serves the API on http://127.0.0.1:5000.
 set -euo pipefail
+export PATH="$PATH:/usr/sbin:/sbin"
 cd "$(dirname "$0")"
 mkdir -p .run
 export MAIL_OUTBOX="$PWD/.run/mail-outbox.jsonl"
