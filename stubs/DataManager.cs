@@ -1,5 +1,6 @@
 // Stand-in for the maker's data-access library (built for SQL Server, which can't be had here): runs one
-// stored procedure on MariaDB through MySqlConnector, with the members that UserRepository calls.
+// stored procedure on MariaDB through MySqlConnector, with the members that UserRepository calls. Parameter
+// types and sizes are left to MariaDB, which takes them from the procedure's declaration.
 using System;
 using System.Data;
 using System.Data.Common;
