@@ -71,7 +71,7 @@ namespace AuthenticationManager.Api.Tests.Controllers
                         })));
             // This setup matches only calls whose third argument is exactly "NewUser"; any other
             // value gets the default mock result.
-            Task.Factory.StartNew(() => _userService.Setup(x => x.ForgetPassword(It.IsAny<User>(), It.IsAny<string>(), "NewUser")).Returns((Task.FromResult(new ApiResponse
+            await Task.Factory.StartNew(() => _userService.Setup(x => x.ForgetPassword(It.IsAny<User>(), It.IsAny<string>(), "NewUser")).Returns((Task.FromResult(new ApiResponse
             {
                 Code = 6121,
                 Message = "User is Added"
