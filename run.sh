@@ -16,7 +16,7 @@ fi
 mariadb -e "CREATE DATABASE IF NOT EXISTS Security;
     CREATE USER IF NOT EXISTS 'security'@'localhost' IDENTIFIED BY 'security-local';
     GRANT ALL ON Security.* TO 'security'@'localhost';"
-mariadb Security < 002_AuthenticationDataRepository/Database/Security.sql
+mariadb Security < Authentication.DataRepository/Database/Security.sql
 
 dotnet build Security.slnx
 mail_api_up() { (exec 3<>/dev/tcp/127.0.0.1/5025) 2>/dev/null; }
@@ -27,6 +27,6 @@ fi
 
 case "${1:-}" in
     test) dotnet test Security.slnx --no-build ;;
-    start) ASPNETCORE_ENVIRONMENT=Local dotnet run --no-build --project 003_AuthenticationManagerApi --urls http://127.0.0.1:5000 ;;
+    start) ASPNETCORE_ENVIRONMENT=Local dotnet run --no-build --project AuthenticationManager.Api --urls http://127.0.0.1:5000 ;;
     *) echo "usage: ./run.sh test|start" >&2; exit 2 ;;
 esac
