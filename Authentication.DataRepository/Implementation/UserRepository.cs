@@ -73,8 +73,6 @@ namespace Authentication.DataRepository.Implementation
         /// </summary>
         public Task<int> CompanySwitch(CompanySwitcher companySwitcher)
         {
-            JObject jObject = new JObject();
-
             using (DataManager dataAccess = new DataManager(this.SPNameUserCompanySwitch, this.ConnectionString))
             {
                 dataAccess.Add("@CurrentCompanyReference", SqlDbType.UniqueIdentifier, ParameterDirection.Input, companySwitcher.CurrentCompany.CompanyReference);
