@@ -45,7 +45,7 @@ namespace AuthenticationManager.Api.Controllers
         /// <response code="403">Authenticate failed. Invalid username or password or inactive user </response>
         [AllowAnonymous]
         [HttpPost]
-        [Swashbuckle.AspNetCore.Filters.SwaggerRequestExample(typeof(LoginRequest), typeof(LoginDtoExample))]
+        [SwaggerRequestExample(typeof(LoginRequest), typeof(LoginDtoExample))]
         [TraceApi]
         public async Task<IActionResult> Authenticate([FromBody, Required]LoginRequest loginRequest)
         {
@@ -65,11 +65,11 @@ namespace AuthenticationManager.Api.Controllers
         [HttpPost("CompanySwitch")]
         [SwaggerRequestExample(typeof(CompanySwitcherRequest), typeof(CompanySwitcherRequestExample))]
         [TraceApi]
-        public async Task<IActionResult> NetworkSwitchAuthenticate([FromBody, Required]CompanySwitcherRequest networkSwitchLoginRequest)
+        public async Task<IActionResult> CompanySwitchAuthenticate([FromBody, Required]CompanySwitcherRequest companySwitcherRequest)
         {
-            CompanySwitcher networkSwitcher = _mapper.Map<CompanySwitcherRequest, CompanySwitcher>(networkSwitchLoginRequest);
+            CompanySwitcher companySwitcher = _mapper.Map<CompanySwitcherRequest, CompanySwitcher>(companySwitcherRequest);
 
-            ApiResponse response = await _userService.CompanySwitch(networkSwitcher);
+            ApiResponse response = await _userService.CompanySwitch(companySwitcher);
 
             if (response.Code == 6144)
             {

@@ -166,8 +166,8 @@ namespace AuthenticationManager.Api.Controllers
         public async Task<IActionResult> UpdateUserStatus([FromHeader, Required]string activityBy, [FromHeader, Required]string activityFrom, 
             [FromRoute, Required]string userReference, [FromQuery, Required]string status)
         {
-            bool isparsed = Enum.TryParse(status, true, out Authentication.BusinessObjects.Status parsedStatus);
-            if (!isparsed)
+            bool isParsed = Enum.TryParse(status, true, out Status parsedStatus);
+            if (!isParsed)
                 return CreateBadRequest();
             User user = new User()
             {
