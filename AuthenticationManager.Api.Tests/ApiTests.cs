@@ -16,10 +16,10 @@ using static AuthenticationManager.Api.Tests.TestHost;
 namespace AuthenticationManager.Api.Tests
 {
     /// <summary>
-    /// One test a job of the API, over HTTP or, for the [NonAction] calls, through the controller as the host builds it.
+    /// One test for each thing the API does, over HTTP or, for the [NonAction] calls, through the controller as the host builds it.
     /// </summary>
     [TestFixture]
-    public class JobTests
+    public class ApiTests
     {
         private static async Task<string> AddUser(string login, string contactReference, string password = null)
         {

@@ -87,7 +87,7 @@ namespace AuthenticationManager.Api.Tests.Controllers
         }
 
         [Test]
-        public async Task Post_should_Return_UnAuthorized()
+        public async Task Post_should_Return_InternalServerError_When_Service_Unable_To_Add()
         {
             // 6122 is the add-user failure code; the test expects it to answer 500.
             _userService.Setup(x => x.AddUser(It.IsAny<User>())).Returns((Task.FromResult(new ApiResponse
